@@ -1,0 +1,59 @@
+using System;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Media.Immutable;
+
+namespace dranetix;
+
+internal partial class MainWindow : Window
+{
+    private Settings settings;
+
+    private Border desktopBorder;
+
+    public MainWindow()
+    {
+        InitializeComponent();
+        settings = SettingsHandler<Settings>.Load("settings.json");
+
+        // OnOpened switches a minimized window back to Normal, so this minimize lasts only until
+        // the window opens.
+        if (settings.minimizeOnStartUp)
+        {
+            // Minimize the window on startup if the setting is set.
+            if (Avalonia.Application.Current.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime)
+                WindowState = WindowState.Minimized;
+        }
+
+        // Setup border for macOS (and Linux) temporarily to make it look good, until we find a more robust solution.
+        desktopBorder = this.FindControl<Border>("DesktopBorder");
+
+        // The axaml defaults to NoChrome with an extended client area; macOS and Linux switch back
+        // to system chrome instead.
+        if (OperatingSystem.IsMacOS() || OperatingSystem.IsLinux())
+        {
+            ExtendClientAreaChromeHints = Avalonia.Platform.ExtendClientAreaChromeHints.PreferSystemChrome;
+            ExtendClientAreaToDecorationsHint = false;
+            // Radius order is top-left, top-right, bottom-right, bottom-left, so only the
+            // bottom-right corner rounds, by 9.
+            desktopBorder.CornerRadius= new Avalonia.CornerRadius(0, 0, 9, 0);
+        }
+        else
+        {
+            // Removes default windows border.
+            ExtendClientAreaChromeHints = Avalonia.Platform.ExtendClientAreaChromeHints.NoChrome;
+            ExtendClientAreaToDecorationsHint = true;
+        }
+    }
+
+    protected override void OnOpened(EventArgs e)
+    {
+        base.OnOpened(e); // Call base to ensure default behavior
+        
+        // Automatically restore the window if it was minimized on startup.
+        if (WindowState == WindowState.Minimized)
+        {
+            WindowState = WindowState.Normal;
+        }
+    }
+}
