@@ -14,7 +14,7 @@ using dranetix.Localizer;
 
 namespace dranetix
 {
-    public class App : Application
+    public partial class App : Application
     {
         private static ClientHandler clientHandler = new ClientHandler();
         private Settings settings;
@@ -33,7 +33,7 @@ namespace dranetix
 
             if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
-                desktop.MainWindow = new MainWindow
+                desktop.MainWindow = new MainWindow(VersionHandler.ClientVersion())
                 {
                     DataContext = MenuAccessor.MainWindow,
                 };

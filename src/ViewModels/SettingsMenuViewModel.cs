@@ -1,0 +1,23 @@
+using System.Collections.ObjectModel;
+
+namespace dranetix.ViewModels
+{
+    public class SettingsMenuViewModel : ViewModelBase
+    {
+        private string? apiKey, apiPassword, proxyUrl, proxyUsername, proxyPassword;
+
+        /// <summary>
+        /// Bound to the API user box; ApiPassword holds the API key.
+        /// </summary>
+        public string? ApiKey { get => apiKey; set => SetProperty(ref apiKey, value); }
+        public string? ApiPassword { get => apiPassword; set => SetProperty(ref apiPassword, value); }
+        public string? ProxyUrl { get => proxyUrl; set => SetProperty(ref proxyUrl, value); }
+        public string? ProxyUsername { get => proxyUsername; set => SetProperty(ref proxyUsername, value); }
+        public string? ProxyPassword { get => proxyPassword; set => SetProperty(ref proxyPassword, value); }
+
+        /// <summary>
+        /// Index 0 is en-US and index 1 da-DK, as the settings page maps them.
+        /// </summary>
+        public ObservableCollection<string> Languages { get; } = new ObservableCollection<string> { "English", "Dansk" };
+    }
+}

@@ -1,0 +1,8 @@
+^XA
+^MNY
+^MTD
+^PW812
+^LL1218
+^JUS
+^XZ
+~WC
