@@ -58,9 +58,9 @@ namespace dranetix
                         var jsonFiles = Directory.GetFiles(path, "*.json");
                         ProcessFiles(jsonFiles);
 
-                        // Any successful scan sets the count to 1, not 0, so after a success three
-                        // more failures in a row stop the thread.
-                        retryCount = 1;
+                        // A successful scan resets the count, so four failures in a row stop the
+                        // thread.
+                        retryCount = 0;
                     }
 
                     
@@ -80,7 +80,7 @@ namespace dranetix
                     Thread.Sleep(retryInterval);
                 }
 
-                // Example: starting from 1, failures take the count to 2, 3 and then 4; at 4 it
+                // Example: starting from 0, failures take the count to 1, 2, 3 and then 4; at 4 it
                 // exceeds 3 and the loop stops. Each failure waits 4 s.
                 if (retryCount > maxRetryCount)
                 {

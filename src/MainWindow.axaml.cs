@@ -60,6 +60,14 @@ public partial class MainWindow : Window
     protected override void OnOpened(EventArgs e)
     {
         base.OnOpened(e); // Call base to ensure default behavior
+
+        // The platform shows a window normal whatever state was set before it opened, so the
+        // minimize from start-up is applied again now.
+        if (WindowState == WindowState.Minimized)
+        {
+            WindowState = WindowState.Normal;
+            WindowState = WindowState.Minimized;
+        }
     }
 
     public void minimize()

@@ -19,7 +19,7 @@ namespace dranetix
             // when it is on.
             logPath = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-               "Quasalin\\Logs");
+               "Quasalin", "Logs");
 
             if (!SettingsAccessor.Settings.persistentLog)
             {
@@ -38,7 +38,7 @@ namespace dranetix
         public static void Write(string[] logMessage)
         {
             using (StreamWriter outputFile = File.AppendText(
-                logPath + "\\" + GenerateLogFileName()))
+                Path.Combine(logPath, GenerateLogFileName())))
             {
                 for (int i = 0; i < (logMessage.Length); i++)
                 {

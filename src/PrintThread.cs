@@ -52,8 +52,8 @@ namespace dranetix
         /// </summary>
         private void ProcessPrintQueue()
         {
-            // Errors are logged to the activity menu and then rethrown, so one bad job ends this
-            // pass.
+            // Errors are logged to the activity menu, so one bad job ends this pass; later jobs stay
+            // queued for the next pass.
             try
             {
                 if (settings.debugMode && printJobQueue.Count > 0)
@@ -90,7 +90,6 @@ namespace dranetix
             catch (Exception e)
             {
                 MenuAccessor.ActivityMenu.AddToActivityLog(e.Message);
-                throw;
             }
         }
 
