@@ -9,7 +9,7 @@ namespace QuasalinServer
     {
         private readonly object stateLock = new object();
         private readonly string apiUser, apiKey, labelFolder;
-        private readonly JObject reports = new JObject { ["printers"] = new JObject(), ["pulses"] = new JObject(), ["activity_logs"] = new JObject() };
+        private readonly JObject reports = new JObject { ["printers"] = new JObject(), ["pulses"] = new JObject(), ["activity_logs"] = new JObject(), ["print_job_requests"] = new JObject() };
         private readonly Dictionary<string, JObject> records = new Dictionary<string, JObject>();
         private readonly List<JObject> jobs = new List<JObject>();
         private readonly List<SocketSession> sessions = new List<SocketSession>();
@@ -184,12 +184,13 @@ namespace QuasalinServer
         }
 
         /// <summary>
-        /// The unconfirmed jobs outside batches for the host, or for no host.
+        /// The unconfirmed jobs outside batches for the host, or for no host; counts the requests.
         /// </summary>
         public List<JObject> PendingJobs(string? hostName)
         {
             lock (stateLock)
             {
+                reports["print_job_requests"]![hostName ?? ""] = ((int?)reports["print_job_requests"]![hostName ?? ""] ?? 0) + 1;
                 return jobs.Where(j => !(bool)j["confirmed"]! && j["batch_id"] == null
                     && (j["hostname"] == null || (string?)j["hostname"] == hostName)).Select(Message).ToList();
             }
@@ -220,7 +221,10 @@ namespace QuasalinServer
         {
             lock (stateLock)
             {
-                sessions.Add(session);
+                if (!sessions.Contains(session))
+                {
+                    sessions.Add(session);
+                }
             }
         }
 
