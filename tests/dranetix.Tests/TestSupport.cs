@@ -115,6 +115,10 @@ namespace dranetix.Tests
 
         public static string Log()
         {
+            if (!File.Exists(Path.Combine(ClientFolder, "log.txt")))
+            {
+                return "";
+            }
             using var reader = new StreamReader(new FileStream(Path.Combine(ClientFolder, "log.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             return reader.ReadToEnd();
         }
