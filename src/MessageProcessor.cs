@@ -47,7 +47,7 @@ namespace dranetix
                 if (sequence.PrintJobBatches.All(b => b.Id != batchId))
                 {
                     var batch = new PrintJobBatch(batchId, sequenceId, printJobQueue, (int)messageData["sequence_index"]);
-                    batch.PrintJobs = messageData["batch_array"]!.Select(job => (string)job).ToList();
+                    batch.PrintJobs = messageData["batch_array"]!.Select(job => job.ToString()).ToList();
                     sequence.PrintJobBatches.Add(batch);
                 }
 
