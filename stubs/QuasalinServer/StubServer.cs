@@ -29,8 +29,9 @@ namespace QuasalinServer
             var app = builder.Build();
             app.UseWebSockets();
 
-            var api = app.MapGroup("/api/public/v3").AddEndpointFilter(async (context, next) =>
-                state.Authorized(context.HttpContext) ? await next(context) : Error(401, "Invalid API credentials"));
+            Func<EndpointFilterInvocationContext, EndpointFilterDelegate, ValueTask<object?>> basicAuth = async (context, next) =>
+                state.Authorized(context.HttpContext) ? await next(context) : Error(401, "Invalid API credentials");
+            var api = app.MapGroup("/api/public/v3").AddEndpointFilter(basicAuth);
             api.MapPost("/desktop_apps/update_printers", async (HttpRequest request) => Json(state.Record("printers", await Body(request))));
             api.MapPost("/desktop_apps/update_last_pulse", async (HttpRequest request) =>
             {
@@ -50,8 +51,7 @@ namespace QuasalinServer
             api.MapPut("/generic_put_request", async (HttpRequest request) => state.UpdateRecord(await Body(request)));
             api.MapDelete("/generic_delete_request", (HttpRequest request) => state.DeleteRecord(Query(request)));
 
-            var ps = app.MapGroup("/ps/api").AddEndpointFilter(async (context, next) =>
-                state.Authorized(context.HttpContext) ? await next(context) : Error(401, "Invalid API credentials"));
+            var ps = app.MapGroup("/ps/api").AddEndpointFilter(basicAuth);
             ps.MapGet("/print_jobs", (string? batch_id, string? client_print_id) =>
                 state.FindJob(batch_id, client_print_id) is JObject job
                     ? Json(new JObject { ["print_job"] = job })
