@@ -10,7 +10,7 @@ namespace dranetix.Services
     public static class MacOsActions
     {
         /// <summary>
-        /// The running .app bundle, three folders above the executable in Contents/MacOS.
+        /// The running .app bundle, two folders above the executable's folder Contents/MacOS.
         /// </summary>
         private static string AppBundlePath()
         {
@@ -23,9 +23,10 @@ namespace dranetix.Services
         public static string RetrieveUserLocale()
         {
             var process = new LocalProcess("defaults", "read -g AppleLocale");
-            if (process.Perform() && process.Output.Trim() != "")
+            string locale = process.Perform() ? process.Output.Trim() : "";
+            if (locale != "")
             {
-                return process.Output.Trim().Split('@')[0].Replace('_', '-');
+                return locale.Split('@')[0].Replace('_', '-');
             }
             return CultureInfo.CurrentCulture.Name;
         }
