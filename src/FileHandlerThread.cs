@@ -307,14 +307,14 @@ namespace dranetix
         {
             string queryString = "";
 
-            // Every property is included, method and response_format too, and values are not
+            // Every property is included, method and response_format too, and values are
             // URL-encoded.
             var properties = requestJson.Properties().ToArray();
             for (int i = 0; i < properties.Length; i++)
             {
                 var property = properties[i];
                 // Example: {method:"GET", id:5} gives "method=GET&id=5".
-                queryString += property.Name + "=" + property.Value?.ToString();
+                queryString += property.Name + "=" + Uri.EscapeDataString(property.Value?.ToString() ?? "");
 
                 // No & is added after the last pair, and an object with no properties gives "".
                 if (i < properties.Length - 1)

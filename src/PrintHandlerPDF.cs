@@ -26,7 +26,8 @@ namespace dranetix
                     if (i > 1)
                     {
                         // The document is reloaded for every page after the first, so each print
-                        // begins from fresh settings; the earlier instances are not disposed.
+                        // begins from fresh settings; the earlier instance is disposed first.
+                        doc.Dispose();
                         doc = new PdfDocument(file);
                     }
 
@@ -39,6 +40,7 @@ namespace dranetix
                     printSetting.DocumentName = documentName;
                     doc.Print();
                 }
+                doc.Dispose();
 
                 // Any page that fails returns false, but the pages already printed are not undone.
                 return true;

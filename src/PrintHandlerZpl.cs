@@ -137,9 +137,9 @@ namespace dranetix
         public static bool SendFileToPrinter(string szPrinterName, string szFileName, string documentName)
         {
             // Open the file.
-            var fs = new FileStream(szFileName, FileMode.Open);
+            using var fs = new FileStream(szFileName, FileMode.Open);
             // Create a BinaryReader on the file.
-            var br = new BinaryReader(fs);
+            using var br = new BinaryReader(fs);
             // Convert.ToInt32 throws for files of 2 GiB or more, because WritePrinter takes an int
             // count.
             Byte[] bytes = new Byte[fs.Length];
@@ -159,8 +159,7 @@ namespace dranetix
             bSuccess = SendBytesToPrinter(szPrinterName, pUnmanagedBytes, nLength, documentName);
             // Free the unmanaged memory that you allocated earlier.
             Marshal.FreeCoTaskMem(pUnmanagedBytes);
-            // The file stream and reader are not disposed here, so the file handle stays open
-            // until finalisation.
+            // The file stream and reader are disposed when the method returns.
             return bSuccess;
         }
 
@@ -171,23 +170,22 @@ namespace dranetix
         /// <param name="szString">Content to send</param>
         public static bool SendStringToPrinter(string szPrinterName, string szString)
         {
-            // dwCount is the character count, which equals the ANSI byte count only for
-            // single-byte characters.
+            // dwCount is the ANSI byte count, up to the terminating null, so characters that take
+            // several bytes are counted in full.
             IntPtr pBytes;
-            Int32 dwCount;
-            // How many characters are in the string?
-
-            dwCount = szString.Length;
+            Int32 dwCount = 0;
             // Assume that the printer is expecting ANSI text, and then convert
             // the string to ANSI text.
             pBytes = Marshal.StringToCoTaskMemAnsi(szString);
+            // How many bytes are in the converted string?
+            while (Marshal.ReadByte(pBytes, dwCount) != 0) dwCount++;
             // Send the converted ANSI string to the printer.
-            SendBytesToPrinter(szPrinterName, pBytes, dwCount, "Quasalin");
+            var bSuccess = SendBytesToPrinter(szPrinterName, pBytes, dwCount, "Quasalin");
             // Free the unmanaged memory that you allocated earlier.
             Marshal.FreeCoTaskMem(pBytes);
 
-            // Returns true whether or not the send succeeded.
-            return true;
+            // Returns whether the send succeeded.
+            return bSuccess;
         }
     }
 }

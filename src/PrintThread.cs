@@ -154,8 +154,8 @@ namespace dranetix
 
             // Any label_format other than "zpl", including a missing one, is treated as PDF.
             string fileType = labelFormat == "zpl" ? ".zpl" : ".pdf";
-            // Each job is written to a new temp file with a random GUID name, which is never
-            // deleted here.
+            // Each job is written to a new temp file with a random GUID name, which is deleted once
+            // the printer has been sent it.
             string fileName = GetFileFromBase64String((string)result["base64"], fileType);
 
             // Select correct driver type e.g. Windows or Unix
@@ -176,6 +176,7 @@ namespace dranetix
                     success = PrintHandlerPdf.SendFileToPrinter(printerName, fileName, printJobId);
                 }
             }
+            File.Delete(fileName);
 
             return success;
         }

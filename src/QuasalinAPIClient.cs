@@ -179,9 +179,8 @@ namespace dranetix
         public JObject GetPrintTest(string displayName, string labelFormat)
         {
             string endpoint = this.apiUrl + "print_test";
-            // Query values are concatenated without URL-encoding, so '&' or spaces in names would
-            // break the query.
-            return GetCall(endpoint, "display_name=" + displayName + "&label_format=" + labelFormat).Result;
+            // Query values are URL-encoded, so '&' or spaces in names stay in their value.
+            return GetCall(endpoint, "display_name=" + Uri.EscapeDataString(displayName) + "&label_format=" + Uri.EscapeDataString(labelFormat)).Result;
         }
 
         /// <summary>
@@ -204,7 +203,7 @@ namespace dranetix
         {
             string endpoint = this.psUrl + "print_jobs";
             // Print jobs go to psUrl, not apiUrl.
-            return GetCall(endpoint: endpoint, query: "batch_id=" + batchId + "&client_print_id=" + printJobId).Result;
+            return GetCall(endpoint: endpoint, query: "batch_id=" + Uri.EscapeDataString(batchId) + "&client_print_id=" + Uri.EscapeDataString(printJobId)).Result;
         }
 
         /// <summary>

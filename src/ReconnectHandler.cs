@@ -42,9 +42,11 @@ namespace dranetix
             lock(ConnectionLock)
             {
                 float interval = RetryLimitReached() ? longWaitTime : shortWaitTime;
-                // Waits the full interval unless StopConnection pulses the monitor. The third
-                // argument is the exitContext flag and does not stop the wait.
-                Monitor.Wait(ConnectionLock, TimeSpan.FromMinutes(interval), !thread.Active);
+                // Waits the full interval unless StopConnection pulses the monitor, and not at all
+                // once it has stopped the thread. The third argument is the exitContext flag and
+                // does not stop the wait.
+                if (thread.Active)
+                    Monitor.Wait(ConnectionLock, TimeSpan.FromMinutes(interval), !thread.Active);
             }
         }
         /// <summary>

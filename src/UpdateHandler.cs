@@ -46,7 +46,7 @@ namespace dranetix
         }
         public bool RetrieveAndSetRemoteData()
         {
-            WebClient webClient = new WebClient();
+            using WebClient webClient = new WebClient();
             try
             {
                 string versionJSONUrl = "";
@@ -99,7 +99,7 @@ namespace dranetix
 
                 menuUpdate.AddToActivityLog("Downloading " + remoteUpdateUrl + "...");
 
-                WebClient webClient = new WebClient();
+                using WebClient webClient = new WebClient();
 
                 webClient.DownloadFile(remoteUpdateUrl, tempZipFile);
 
@@ -134,6 +134,7 @@ namespace dranetix
                 if (OperatingSystem.IsWindows())
                 {
                     ZipFile.ExtractToDirectory(tempZipFile, tempDirectory);
+                    File.Delete(tempZipFile);
                     WindowsActions.FinalizeUpdateInstall(tempDirectory);
 
                 }

@@ -7,7 +7,7 @@ using Spire.Pdf.Print;
 
 namespace Spire.Pdf
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         public PdfDocument(string fileName)
         {
@@ -23,6 +23,11 @@ namespace Spire.Pdf
         {
             throw new NotSupportedException("The Spire.Pdf stand-in has no renderer, so " + PrintSettings.DocumentName
                 + " was not sent to " + PrintSettings.PrinterName + ".");
+        }
+
+        // The whole file is read in the constructor, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 
