@@ -40,7 +40,14 @@ namespace dranetix
         {
             thread.Name = "Websocket Thread";
 
-            wsClient.Connect();
+            try
+            {
+                wsClient.Connect();
+            }
+            catch (Exception) when (!active)
+            {
+                return; // Stop disposed the client while it was connecting.
+            }
             // If the first connection fails, the loop below retries every 500 ms through
             // HandleConnection.
             if (wsClient.Client.NativeClient != null && wsClient.Client.NativeClient.State == WebSocketState.Open)
@@ -65,7 +72,14 @@ namespace dranetix
             {
                 return;
             }
-            wsClient.Reconnect();
+            try
+            {
+                wsClient.Reconnect();
+            }
+            catch (Exception) when (!active)
+            {
+                return; // Stop disposed the client while it was reconnecting.
+            }
             HandleConnect();
             // LockConnection runs after every reconnect attempt, whether or not it succeeded.
             reconnectHandler.LockConnection();
@@ -74,7 +88,7 @@ namespace dranetix
         public override void Stop()
         {
             // The loop is stopped before the client is disposed, so no reconnect starts on a
-            // disposed client.
+            // disposed client, and a connect that the disposal breaks ends the thread.
             base.Stop();
             reconnectHandler.StopConnection();
             wsClient.Client.Dispose();

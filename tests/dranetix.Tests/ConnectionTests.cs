@@ -58,6 +58,20 @@ namespace dranetix.Tests
             }
         }
 
+        [AvaloniaFact]
+        public void StoppingWhileTheSocketConnectsEndsTheThreadQuietly()
+        {
+            // The listener never answers the handshake, so the socket is still connecting at Stop.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var clients = new ClientHandler();
+            clients.InitializeClients(WriteSettings(settings => settings.wsUrl = "ws://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/websocket"));
+            Thread.Sleep(500);
+            clients.StopClients();
+            Thread.Sleep(1000);
+            listener.Stop();
+        }
+
         [Fact]
         public void ApiCallsGoThroughTheProxy()
         {
