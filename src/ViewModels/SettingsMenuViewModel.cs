@@ -4,12 +4,12 @@ namespace dranetix.ViewModels
 {
     public class SettingsMenuViewModel : ViewModelBase
     {
-        private string? apiKey, apiPassword, proxyUrl, proxyUsername, proxyPassword;
+        private string? apiUser, apiPassword, proxyUrl, proxyUsername, proxyPassword;
 
         /// <summary>
-        /// Bound to the API user box; ApiPassword holds the API key.
+        /// ApiPassword holds the API key.
         /// </summary>
-        public string? ApiKey { get => apiKey; set => SetProperty(ref apiKey, value); }
+        public string? ApiUser { get => apiUser; set => SetProperty(ref apiUser, value); }
         public string? ApiPassword { get => apiPassword; set => SetProperty(ref apiPassword, value); }
         public string? ProxyUrl { get => proxyUrl; set => SetProperty(ref proxyUrl, value); }
         public string? ProxyUsername { get => proxyUsername; set => SetProperty(ref proxyUsername, value); }

@@ -76,7 +76,7 @@ namespace dranetix.Views
             this.IsVisible = false;
 
             MenuAccessor.MainWindow.DisplayQuickSetup = false;
-            MenuAccessor.SettingsMenu.ApiKey = settings.apiUser;
+            MenuAccessor.SettingsMenu.ApiUser = settings.apiUser;
             MenuAccessor.SettingsMenu.ApiPassword = settings.apiKey;
 
             // Runs last, after the clients have the new user and key.

@@ -126,8 +126,8 @@ internal partial class SettingsMenu : UserControl
 
     private void FillSettingsFields()
     {
-        // The ApiKey property is bound to the ApiUser box, and ApiPassword holds apiKey.
-        settingMenu.ApiKey = settings.apiUser;
+        // The ApiPassword property holds apiKey.
+        settingMenu.ApiUser = settings.apiUser;
         settingMenu.ApiPassword = settings.apiKey;
         settingMenu.ProxyUrl = settings.proxyUrl;
         settingMenu.ProxyUsername = settings.proxyUsername;
