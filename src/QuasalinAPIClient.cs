@@ -77,16 +77,16 @@ namespace dranetix
 
             // Basic auth encodes user:key in ASCII, so non-ASCII characters become '?'.
             var authenticationString = apiUser + ":" + apiKey;
-            var base64String = System.Text.Encoding.ASCII.GetBytes(authenticationString);
+            var authenticationBytes = System.Text.Encoding.ASCII.GetBytes(authenticationString);
 
-            this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(base64String));
+            this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(authenticationBytes));
         }
 
         public HttpClientHandler CreateWebProxy()
         {
             // An invalid proxy URL falls back to a handler without a proxy, and the failure is
             // logged.
-            HttpClientHandler webclient = null;
+            HttpClientHandler handler = null;
             try
             {
                 WebProxy webProxy = new WebProxy()
@@ -98,7 +98,7 @@ namespace dranetix
                         userName: proxyUsername,
                         password: proxyPassword)
                 };
-                webclient = new HttpClientHandler()
+                handler = new HttpClientHandler()
                 {
                     Proxy = webProxy
                 };
@@ -106,10 +106,10 @@ namespace dranetix
             catch (Exception e)
             {
                 MenuAccessor.ActivityMenu.AddToActivityLog("Could not connect to Proxy: " + e.Message);
-                webclient = new HttpClientHandler();
+                handler = new HttpClientHandler();
             }
 
-            return webclient;
+            return handler;
 
         }
 
