@@ -198,7 +198,7 @@ namespace dranetix
             }
 
             // OS versions compare field by field, so 10.0.19045 >= 10.0.17763.
-            Version currentVersion = new Version(Environment.OSVersion.Version.ToString());
+            Version currentVersion = Environment.OSVersion.Version;
             Version requiredVersion = new Version(remoteUpdateRequiredOSVersion);
 
             bool versionMatch = currentVersion >= requiredVersion;
